@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+
+using CALBEREL.Atlas.VDir.Extensions;
+using CALBEREL.Atlas.VDir.LDAP.Rfc2251;
+
+namespace CALBEREL.Atlas.VDir.Mapping
+{
+	/// <summary>
+	/// Turns a record of an adapter's source into an LDAP entry through a mapping. The entry is named
+	/// "&lt;RdnAttribute&gt;=&lt;value&gt;,&lt;adapter DN&gt;".
+	/// </summary>
+	public class VDAdapterSearchResultTransferer
+	{
+		private readonly string m_adapterDN;
+
+		public VDAdapterSearchResultTransferer(string a_adapterDN)
+		{
+			m_adapterDN = a_adapterDN;
+		}
+
+		/// <summary>
+		/// The entry of the record, or null when the record has no value for the RDN.
+		/// </summary>
+		public virtual RfcSearchResultEntry Transfer(VDMapping a_mapping, IVDRecord a_record, object a_paramObject)
+		{
+			string rdnValue = a_record.GetFirstValueAsString(a_mapping.GetColumn(a_mapping.RdnAttribute));
+			if (string.IsNullOrEmpty(rdnValue))
+			{
+				return null;
+			}
+
+			var entry = new RfcSearchResultEntry(a_mapping.RdnAttribute + "=" + rdnValue + "," + m_adapterDN);
+			foreach (var attribute in a_mapping.Attributes)
+			{
+				string[] values = GetValues(a_record, attribute.Column, a_paramObject);
+				if (values != null && values.Length > 0)
+				{
+					entry.Attributes[attribute.Name] = values;
+				}
+			}
+			return entry;
+		}
+
+		/// <summary>
+		/// The values of a column that go into the entry.
+		/// </summary>
+		protected virtual string[] GetValues(IVDRecord a_record, string a_column, object a_paramObject)
+		{
+			return a_column != null && a_record.TryGetValue(a_column, out var values) ? values : null;
+		}
+	}
+}
