@@ -70,6 +70,11 @@ namespace Core
 				}
 				adapter.Deactivate();
 			}
+			catch (FaultException ex)
+			{
+				Console.WriteLine("error: " + ex.Message);
+				return 1;
+			}
 			finally
 			{
 				((IClientChannel)adapter).Abort();

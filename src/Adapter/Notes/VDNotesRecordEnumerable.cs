@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +12,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
 	/// The records of Notes documents: every item, and the columns UniversalID, NoteID and NotesURL, each
 	/// value through the filter that CreateRecordFilter returns.
 	/// </summary>
-	public abstract class VDNotesRecordEnumerable : IEnumerable<IVDRecord>, System.IDisposable
+	public abstract class VDNotesRecordEnumerable : IEnumerable<IVDRecord>, IDisposable
 	{
 		public const string ColumnUniversalID = "UniversalID";
 		public const string ColumnNoteID = "NoteID";

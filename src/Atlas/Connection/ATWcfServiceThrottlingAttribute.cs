@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
-using System.ServiceModel.Dispatcher;
 
 namespace CALBEREL.Atlas.Connection
 {
@@ -18,12 +17,13 @@ namespace CALBEREL.Atlas.Connection
 
 		public void ApplyDispatchBehavior(ServiceDescription a_description, ServiceHostBase a_host)
 		{
-			foreach (ChannelDispatcher dispatcher in a_host.ChannelDispatchers)
+			IServiceBehavior throttling = new ServiceThrottlingBehavior
 			{
-				dispatcher.ServiceThrottle.MaxConcurrentCalls = MaxConcurrentCalls;
-				dispatcher.ServiceThrottle.MaxConcurrentSessions = MaxConcurrentSessions;
-				dispatcher.ServiceThrottle.MaxConcurrentInstances = MaxConcurrentSessions;
-			}
+				MaxConcurrentCalls = MaxConcurrentCalls,
+				MaxConcurrentSessions = MaxConcurrentSessions,
+				MaxConcurrentInstances = MaxConcurrentSessions
+			};
+			throttling.ApplyDispatchBehavior(a_description, a_host);
 		}
 
 		public void AddBindingParameters(ServiceDescription a_description, ServiceHostBase a_host, Collection<ServiceEndpoint> a_endpoints, BindingParameterCollection a_parameters)

@@ -1,6 +1,8 @@
 using System;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 
+using CALBEREL.Atlas.Connection;
 using CALBEREL.Atlas.Log;
 using CALBEREL.Atlas.VDir.Adapter.Notes;
 
@@ -33,11 +35,28 @@ namespace CALBEREL.Atlas.VDir.ExternalProcess.Process
 				MaxReceivedMessageSize = Int32.MaxValue,
 				ReceiveTimeout = TimeSpan.MaxValue
 			};
-			var adapterHost = new ServiceHost(typeof(TAdapter));
-			adapterHost.AddServiceEndpoint(typeof(IVDSingleProcessEngineAdapter), binding, address + "/Adapter");
-			var adminHost = new ServiceHost(typeof(TAdminImpl));
-			adminHost.AddServiceEndpoint(typeof(TAdminIf), binding, VDSingleProcessServiceHostInstance.GetAdminConfigAddress(address));
-			return new[] { adapterHost, adminHost };
+			return new[]
+			{
+				createHost(typeof(TAdapter), typeof(IVDSingleProcessEngineAdapter), binding, address + "/Adapter"),
+				createHost(typeof(TAdminImpl), typeof(TAdminIf), binding, VDSingleProcessServiceHostInstance.GetAdminConfigAddress(address))
+			};
+		}
+
+		/// <summary>
+		/// A host of the service; its [ATWcfServiceThrottling] is added where WCF does not take it from the class (Mono).
+		/// </summary>
+		private static ServiceHost createHost(Type a_serviceType, Type a_contract, Binding a_binding, string a_address)
+		{
+			var host = new ServiceHost(a_serviceType);
+			foreach (ATWcfServiceThrottlingAttribute throttling in a_serviceType.GetCustomAttributes(typeof(ATWcfServiceThrottlingAttribute), true))
+			{
+				if (!host.Description.Behaviors.Contains(typeof(ATWcfServiceThrottlingAttribute)))
+				{
+					host.Description.Behaviors.Add(throttling);
+				}
+			}
+			host.AddServiceEndpoint(a_contract, a_binding, a_address);
+			return host;
 		}
 	}
 }
