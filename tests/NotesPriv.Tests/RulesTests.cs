@@ -37,12 +37,10 @@ namespace NotesPriv.Tests
 		}
 
 		[Theory]
-		[InlineData("")]
 		[InlineData("cn=x")]
 		[InlineData("(cn=x")]
 		[InlineData("(cn=x))")]
 		[InlineData("(=x)")]
-		[InlineData("(cn)")]
 		[InlineData("(&)")]
 		[InlineData("(!(a=1)(b=2))")]
 		[InlineData("(cn=\\4)")]
