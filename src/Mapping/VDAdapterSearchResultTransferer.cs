@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System;
 
 using CALBEREL.Atlas.VDir.Extensions;
 using CALBEREL.Atlas.VDir.LDAP.Rfc2251;
@@ -30,9 +30,10 @@ namespace CALBEREL.Atlas.VDir.Mapping
 			}
 
 			var entry = new RfcSearchResultEntry(a_mapping.RdnAttribute + "=" + rdnValue + "," + m_adapterDN);
+			Func<IVDRecord, string, string[]> getValues = GetValueReader(a_paramObject);
 			foreach (var attribute in a_mapping.Attributes)
 			{
-				string[] values = GetValues(a_record, attribute.Column, a_paramObject);
+				string[] values = getValues(a_record, attribute.Column);
 				if (values != null && values.Length > 0)
 				{
 					entry.Attributes[attribute.Name] = values;
@@ -42,11 +43,11 @@ namespace CALBEREL.Atlas.VDir.Mapping
 		}
 
 		/// <summary>
-		/// The values of a column that go into the entry.
+		/// Reads the values of a record's column that go into the entry; asked for once per record.
 		/// </summary>
-		protected virtual string[] GetValues(IVDRecord a_record, string a_column, object a_paramObject)
+		protected virtual Func<IVDRecord, string, string[]> GetValueReader(object a_paramObject)
 		{
-			return a_column != null && a_record.TryGetValue(a_column, out var values) ? values : null;
+			return (a_record, a_column) => a_column != null && a_record.TryGetValue(a_column, out var values) ? values : null;
 		}
 	}
 }

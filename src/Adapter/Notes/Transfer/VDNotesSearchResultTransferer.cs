@@ -1,3 +1,5 @@
+using System;
+
 using CALBEREL.Atlas.VDir.ExternalProcess.Process;
 using CALBEREL.Atlas.VDir.LDAP.Rfc2251;
 using CALBEREL.Atlas.VDir.Mapping;
@@ -30,9 +32,9 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes.Transfer
 			return entry;
 		}
 
-		protected override string[] GetValues(IVDRecord a_record, string a_column, object a_paramObject)
+		protected override Func<IVDRecord, string, string[]> GetValueReader(object a_paramObject)
 		{
-			return m_strategyFactory.Create((NotesTransferStrategyData)a_paramObject)(a_record, a_column);
+			return m_strategyFactory.Create((NotesTransferStrategyData)a_paramObject);
 		}
 	}
 }
