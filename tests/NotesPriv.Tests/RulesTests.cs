@@ -61,9 +61,10 @@ namespace NotesPriv.Tests
 		[InlineData("(&(sn>=s)(sn<=T))", true)]
 		[InlineData("(|(uid=1)(!(givenName=Jane)))", true)]
 		[InlineData("(cn=\\4a*)", true)]
+		[InlineData("(cn=*\U0001F600)", true)]
 		public void FilterMatchesValuesIgnoringCase(string a_filter, bool a_matches)
 		{
-			var values = new[] { ("sn", "Smith"), ("mail", "john@smith.com"), ("cn", "John Smith"), ("givenName", "John") };
+			var values = new[] { ("sn", "Smith"), ("mail", "john@smith.com"), ("cn", "John Smith\U0001F600"), ("givenName", "John") };
 			Assert.Equal(a_matches, new RfcFilter(a_filter).Matches(a_name => values.Where(a_value => a_value.Item1 == a_name).Select(a_value => a_value.Item2)));
 		}
 

@@ -129,7 +129,10 @@ namespace CALBEREL.Atlas.VDir.LDAP.Rfc2251
 				}
 				else
 				{
-					bytes.AddRange(Encoding.UTF8.GetBytes(a_value[i].ToString()));
+					// A surrogate pair is encoded as one character.
+					int length = char.IsSurrogatePair(a_value, i) ? 2 : 1;
+					bytes.AddRange(Encoding.UTF8.GetBytes(a_value.Substring(i, length)));
+					i += length - 1;
 				}
 			}
 			return Encoding.UTF8.GetString(bytes.ToArray());
