@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 using CALBEREL.Atlas.VDir.Extensions;
 using CALBEREL.Atlas.VDir.LDAP.Rfc2251;
@@ -7,7 +8,7 @@ namespace CALBEREL.Atlas.VDir.Mapping
 {
 	/// <summary>
 	/// Turns a record of an adapter's source into an LDAP entry through a mapping. The entry is named
-	/// "&lt;RdnAttribute&gt;=&lt;value&gt;,&lt;adapter DN&gt;".
+	/// "&lt;RdnAttribute&gt;=&lt;value&gt;,&lt;adapter DN&gt;", the value escaped as RFC 4514 says.
 	/// </summary>
 	public class VDAdapterSearchResultTransferer
 	{
@@ -29,7 +30,7 @@ namespace CALBEREL.Atlas.VDir.Mapping
 				return null;
 			}
 
-			var entry = new RfcSearchResultEntry(a_mapping.RdnAttribute + "=" + rdnValue + "," + m_adapterDN);
+			var entry = new RfcSearchResultEntry(a_mapping.RdnAttribute + "=" + escapeRdnValue(rdnValue) + "," + m_adapterDN);
 			Func<IVDRecord, string, string[]> getValues = GetValueReader(a_paramObject);
 			foreach (var attribute in a_mapping.Attributes)
 			{
@@ -40,6 +41,14 @@ namespace CALBEREL.Atlas.VDir.Mapping
 				}
 			}
 			return entry;
+		}
+
+		/// <summary>
+		/// A backslash before each of , + " \ &lt; &gt; ; and before a leading # or space and a trailing space.
+		/// </summary>
+		private static string escapeRdnValue(string a_value)
+		{
+			return Regex.Replace(a_value, @"[,+""\\<>;]|^[# ]| $", @"\$0");
 		}
 
 		/// <summary>

@@ -70,7 +70,7 @@ namespace Core
 				}
 				adapter.Deactivate();
 			}
-			catch (FaultException ex)
+			catch (Exception ex) when (ex is FaultException || ex is FormatException)
 			{
 				Console.WriteLine("error: " + ex.Message);
 				return 1;

@@ -52,12 +52,13 @@ namespace NotesPriv.Tests
 		[Fact]
 		public void SearchReturnsTheMatchingContactsOfTheUsersOwnDatabase()
 		{
-			var result = m_core.Search(CoreClient.AdapterDN, "(|(sn=Smith)(mail=*example*))", user("anna.smith@example.com"), null, "cn", "mail");
+			var result = m_core.Search(CoreClient.AdapterDN, "(|(sn=Smith)(mail=*example*)(sn=Kay))", user("anna.smith@example.com"), null, "mail");
 
 			Assert.Equal(VDSearchWorker_State.Complete, result.State);
 			Assert.Equal("", result.Error);
-			Assert.Equal(new[] { "cn=John Smith,ou=private,o=example", "cn=Petra Miller,ou=private,o=example" }, result.Entries.Select(a_entry => a_entry.DN).OrderBy(a_dn => a_dn));
-			Assert.All(result.Entries, a_entry => Assert.Equal(new[] { "cn", "mail" }, a_entry.Attributes.Keys.OrderBy(a_key => a_key)));
+			Assert.Equal(new[] { "cn=John Smith,ou=private,o=example", @"cn=Kay\, Alan,ou=private,o=example", "cn=Petra Miller,ou=private,o=example" },
+				result.Entries.Select(a_entry => a_entry.DN).OrderBy(a_dn => a_dn));
+			Assert.All(result.Entries, a_entry => Assert.Equal("mail", a_entry.Attributes.Keys.Single()));
 		}
 
 		[Fact]

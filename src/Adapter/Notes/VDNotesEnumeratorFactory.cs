@@ -32,16 +32,15 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
 		}
 
 		/// <summary>
-		/// The documents of the view that match the request's filter; its attributes are read from the
-		/// columns that the config's mapping gives them.
+		/// The documents of the view for the request; they match its filter as IVDNotesDocEnumerable.Matches
+		/// says, its attributes read from the columns that the config's mapping gives them.
 		/// </summary>
 		public static IVDNotesDocEnumerable CreateDocumentCollection(string a_dn, VDNotesSession a_session, NotesDBConfig a_config, RfcSearchRequest a_request, string a_nameForLog, IATLog a_logger = null)
 		{
 			RfcFilter filter = a_request.filter;
 			a_logger?.TRACE($"{a_nameForLog}, searching {a_config.DatabaseFilename}/{a_config.ViewName} below {a_dn} for {filter.filterToString()}");
-			IVDNotesDocEnumerable documents = CreateDocumentEnumerator(a_session, a_config);
-			return new VDNotesDocEnumerable(documents.Where(a_document => filter.Matches(a_attribute =>
-				VDNotesRecordEnumerable.GetValues(a_document, a_config.Mapping.GetColumn(a_attribute)))), a_nameForLog);
+			return new VDNotesDocEnumerable(CreateDocumentEnumerator(a_session, a_config), a_nameForLog, (a_document, a_recordFilter) =>
+				filter.Matches(a_attribute => VDNotesRecordEnumerable.GetValues(a_document, a_config.Mapping.GetColumn(a_attribute), a_recordFilter)));
 		}
 
 		private static IEnumerable<NotesDocument> getDocuments(NotesView a_view)

@@ -35,10 +35,9 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
 		/// </summary>
 		public static HashSet<string> GetRequestedAttributes(RfcSearchRequest a_request, VDMapping a_mapping)
 		{
-			string[] attributes = a_request.Attributes;
-			IEnumerable<string> columns = attributes == null || attributes.Length == 0 || attributes.Contains("*")
+			IEnumerable<string> columns = a_request.AllAttributes
 				? a_mapping.Attributes.Select(a_attribute => a_attribute.Column)
-				: attributes.Select(a_mapping.GetColumn);
+				: a_request.Attributes.Select(a_mapping.GetColumn);
 			var result = new HashSet<string>(columns.Where(a_column => a_column != null), StringComparer.OrdinalIgnoreCase);
 			result.Add(a_mapping.GetColumn(a_mapping.RdnAttribute));
 			return result;

@@ -54,22 +54,22 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
 		}
 
 		/// <summary>
-		/// The unfiltered values of a document's column; none for an unknown column.
+		/// The values of a document's column as the filter passes them on; none for an unknown column.
 		/// </summary>
-		internal static string[] GetValues(NotesDocument a_document, string a_column)
+		internal static string[] GetValues(NotesDocument a_document, string a_column, VDNotesRecordFilter a_filter)
 		{
 			switch (a_column)
 			{
 				case null:
 					return null;
 				case ColumnUniversalID:
-					return new[] { a_document.UniversalID };
+					return new[] { a_filter.FilterUniversalID(a_document.UniversalID) };
 				case ColumnNoteID:
-					return new[] { a_document.NoteID };
+					return new[] { a_filter.FilterNotesID(a_document.NoteID) };
 				case ColumnNotesURL:
-					return new[] { a_document.NotesURL };
+					return new[] { a_filter.FilterNotesURL(a_document.NotesURL) };
 			}
-			return a_document.GetItemValue(a_column);
+			return a_document.GetItemValue(a_column)?.Select(a_filter.FilterString).ToArray();
 		}
 
 		/// <summary>
@@ -80,13 +80,10 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
 			var record = new VDRecord();
 			foreach (string column in a_columns ?? a_document.Items.Concat(new[] { ColumnUniversalID, ColumnNoteID, ColumnNotesURL }))
 			{
-				string[] values = GetValues(a_document, column);
+				string[] values = GetValues(a_document, column, a_filter);
 				if (values != null && values.Length > 0)
 				{
-					record[column] = values.Select(a_value =>
-						column == ColumnUniversalID ? a_filter.FilterUniversalID(a_value) :
-						column == ColumnNoteID ? a_filter.FilterNotesID(a_value) :
-						column == ColumnNotesURL ? a_filter.FilterNotesURL(a_value) : a_filter.FilterString(a_value)).ToArray();
+					record[column] = values;
 				}
 			}
 			return record;

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 using CALBEREL.Atlas.Log;
 using CALBEREL.Atlas.VDir.LDAP.Rfc2251;
@@ -10,7 +11,8 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
 {
 	/// <summary>
 	/// The LDAP entries of Notes documents: the requested columns of each document, filtered by
-	/// CreateRecordFilter, through the transferer. Documents that give no entry are skipped.
+	/// CreateRecordFilter, through the transferer. Documents that do not match the search with these
+	/// values, or give no entry, are skipped.
 	/// </summary>
 	public abstract class VDNotesTransferEnumerable : IEnumerable<RfcSearchResultEntry>
 	{
@@ -46,7 +48,7 @@ namespace CALBEREL.Atlas.VDir.Adapter.Notes
 		public IEnumerator<RfcSearchResultEntry> GetEnumerator()
 		{
 			VDNotesRecordFilter filter = CreateRecordFilter();
-			foreach (NotesDocument document in m_notesEnumerable)
+			foreach (NotesDocument document in m_notesEnumerable.Where(a_document => m_notesEnumerable.Matches(a_document, filter)))
 			{
 				IVDRecord record = VDNotesRecordEnumerable.CreateRecord(document, filter, m_requestedColumns);
 				if (m_debugConfig.DebugTransfer)

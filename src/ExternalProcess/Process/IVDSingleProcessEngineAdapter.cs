@@ -21,7 +21,7 @@ namespace CALBEREL.Atlas.VDir.ExternalProcess.Process
 		[OperationContract]
 		VDMapping[] GetMappings();
 
-		/// <summary>Starts a search; its entries and states arrive through the callback under the returned id.</summary>
+		/// <summary>Starts a search; its entries, with only the requested attributes, and states arrive through the callback under the returned id.</summary>
 		[OperationContract]
 		string StartSearch(RfcSearchRequest a_request, VDIndexUserInfoCSPA a_userInfo);
 

@@ -78,7 +78,17 @@ namespace CALBEREL.Atlas.VDir.ExternalProcess.Process
 			worker.UserInfo = a_userInfo;
 			m_workers[id] = worker;
 
-			worker.OnNewResult += (a_sender, a_entry) => callback.OnNewResult(id, a_entry);
+			worker.OnNewResult += (a_sender, a_entry) =>
+			{
+				if (!a_request.AllAttributes)
+				{
+					foreach (string attribute in a_entry.Attributes.Keys.Except(a_request.Attributes, StringComparer.OrdinalIgnoreCase).ToList())
+					{
+						a_entry.Attributes.Remove(attribute);
+					}
+				}
+				callback.OnNewResult(id, a_entry);
+			};
 			worker.OnStateChange += (a_sender, a_state) => onStateChange(callback, worker, a_state, true);
 			if (worker is IVDSearchWorkerProcessEx workerEx)
 			{

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Runtime.Serialization;
 
 using CALBEREL.Atlas.VDir.Security;
@@ -36,6 +37,12 @@ namespace CALBEREL.Atlas.VDir.LDAP.Rfc2251
 		/// <summary>The requested attributes; none or "*" asks for all.</summary>
 		[DataMember]
 		public string[] Attributes { get; set; }
+
+		/// <summary>Whether all attributes are asked for.</summary>
+		public bool AllAttributes
+		{
+			get { return Attributes == null || Attributes.Length == 0 || Attributes.Contains("*"); }
+		}
 
 		[DataMember]
 		public VDPrincipal Principal { get; set; }
