@@ -39,12 +39,13 @@ namespace NotesPriv.Tests
 		[Fact]
 		public void ConfigurationThatDoesNotDeserializeLeavesTheProcessServing()
 		{
-			using (var broken = new CoreClient("<NotesPrivConfiguration><NotesConfig"))
-			{
-				Assert.Throws<FaultException>(() => broken.Adapter.GetMappings());
-			}
+			var broken = new CoreClient("<NotesPrivConfiguration><NotesConfig");
+			Assert.Throws<FaultException>(() => broken.Adapter.GetMappings());
+			// The next session opens before the broken one is aborted: under Mono a connection that
+			// follows an aborted one closely can be lost.
 			using (var core = new CoreClient())
 			{
+				broken.Dispose();
 				Assert.Single(core.Adapter.GetMappings());
 			}
 		}

@@ -34,16 +34,23 @@ namespace NotesPriv.Tests
 		}
 
 		[Fact]
-		public void StartedManagerAnswersFromNotesThenFromItsCache()
+		public void StartedManagerAnswersFromNotesUntilItsCacheIsBuilt()
 		{
+			// A build that finds no person with a mail file leaves the cache empty, so each user is
+			// looked up in Notes directly.
+			var withoutMailFiles = TestEnvironment.CreateConfig();
+			withoutMailFiles.LookupColumnDBFile = "NoSuchItem";
 			var manager = new AuthentificationManager();
+			manager.Start(new NotesPrivConfiguration { NotesConfig = withoutMailFiles });
+			Assert.True(manager.TryGetDbUserFileData(" Anna.SMITH@example.com", out UserDBData anna));
+			Assert.Equal("CN=Mail1/O=Example", anna.Servername);
+			manager.Stop();
+
+			// Once the cache is built it answers alone, and it skips the person without a mail file.
+			manager = new AuthentificationManager();
 			manager.Start(new NotesPrivConfiguration { NotesConfig = TestEnvironment.CreateConfig() });
 			try
 			{
-				// Until the first build ends a user is looked up in Notes directly, which also finds a
-				// person without a mail file; the cache skips that person.
-				Assert.True(manager.TryGetDbUserFileData(" Anna.SMITH@example.com", out UserDBData anna));
-				Assert.Equal("mail/asmith.nsf", anna.DbFilename);
 				var built = Stopwatch.StartNew();
 				while (manager.TryGetDbUserFileData("carl.klein@example.com", out _))
 				{
@@ -52,8 +59,7 @@ namespace NotesPriv.Tests
 				}
 				Assert.True(manager.TryGetDbUserFileData("BOB.JONES@example.com ", out UserDBData bob));
 				Assert.Equal("mail/bjones.nsf", bob.DbFilename);
-				Assert.False(manager.TryGetDbUserFileData("nobody@example.com", out UserDBData nobody));
-				Assert.Null(nobody);
+				Assert.False(manager.TryGetDbUserFileData("nobody@example.com", out _));
 			}
 			finally
 			{
@@ -64,17 +70,24 @@ namespace NotesPriv.Tests
 		[Fact]
 		public void LongValueArrivesCutThroughRecordEnumerable()
 		{
-			string file = Path.GetTempFileName() + ".nsf";
+			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".nsf");
 			File.WriteAllText(file + ".xml", $"<database><view name='All'/><document unid='AB'><item name='Note'> {new string('n', 500)}</item></document></database>");
 			var config = new NotesDBConfig { DatabaseFilename = file, ViewName = "All" };
-			using (var session = VDNotesSession.Create("", ""))
-			using (var records = new VDNotesPrivRecordEnumerable(VDNotesEnumeratorFactory.CreateDocumentEnumerator(session, config)))
+			try
 			{
-				var record = records.Single();
+				using (var session = VDNotesSession.Create("", ""))
+				using (var records = new VDNotesPrivRecordEnumerable(VDNotesEnumeratorFactory.CreateDocumentEnumerator(session, config)))
+				{
+					var record = records.Single();
 
-				Assert.Equal(new string('n', 449), record["Note"].Single());
-				Assert.Equal("AB", record["UniversalID"].Single());
-				Assert.Equal(new[] { "Note", "UniversalID", "NoteID", "NotesURL" }, record.Keys);
+					Assert.Equal(new string('n', 449), record["Note"].Single());
+					Assert.Equal("AB", record["UniversalID"].Single());
+					Assert.Equal(new[] { "Note", "UniversalID", "NoteID", "NotesURL" }, record.Keys);
+				}
+			}
+			finally
+			{
+				File.Delete(file + ".xml");
 			}
 		}
 	}

@@ -40,7 +40,7 @@ namespace NotesPriv.Tests
 
 	/// <summary>
 	/// The adapter process's hosts, created and opened as Program.Main does, and one core session for the
-	/// searches: under Mono a connection right after an aborted session that had callbacks can be lost.
+	/// searches: under Mono a connection that closely follows an aborted session can be lost.
 	/// </summary>
 	public sealed class HostFixture : IDisposable
 	{
@@ -70,8 +70,8 @@ namespace NotesPriv.Tests
 	{
 	}
 
-	/// <summary>Connects to the adapter as the core does and collects what each search sends back.</summary>
-	[CallbackBehavior(UseSynchronizationContext = false, ConcurrencyMode = ConcurrencyMode.Multiple)]
+	/// <summary>Connects to the adapter as the core does and collects what each search sends back, in order.</summary>
+	[CallbackBehavior(UseSynchronizationContext = false)]
 	public sealed class CoreClient : IVDSingleProcessEngineAdapterCallback, IDisposable
 	{
 		public const string AdapterDN = "ou=private,o=example";
@@ -97,11 +97,7 @@ namespace NotesPriv.Tests
 
 		public void OnNewResult(string a_searchWorkerId, RfcSearchResultEntry a_entry)
 		{
-			SearchResult result = m_searches.GetOrAdd(a_searchWorkerId, a_id => new SearchResult());
-			lock (result.Entries)
-			{
-				result.Entries.Add(a_entry);
-			}
+			m_searches.GetOrAdd(a_searchWorkerId, a_id => new SearchResult()).Entries.Add(a_entry);
 		}
 
 		public void OnStateChange(string a_searchWorkerId, VDSearchWorker_State a_state, string a_errorMsg)
