@@ -43,12 +43,14 @@ namespace CALBEREL.Atlas.VDir.NotesPriv.Process
 				configPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, configPath);
 
 				ATLoaderServices.ConfigFilePath = configPath;
-				// Touches the instance so the configuration loads right after the path is set;
-				// failures are silently ignored.
+				// Touches the instance so the configuration loads right after the path is set; a
+				// failure is logged and ends the process before the service host starts.
 				var lazy = NotesPrivAtlasConfig.Instance;
 			}
-			catch
+			catch (Exception ex)
 			{
+				Log.NotesPriv.LOG_ERROR("Program.initProcess", ex);
+				throw;
 			}
 		}
 

@@ -118,8 +118,15 @@ namespace CALBEREL.Atlas.VDir.NotesPriv.Process
             }
             // The state becomes Working before the job is queued, so a cancel that arrives while
             // the job waits in the queue moves it to Cancelled, and the later completeSearch
-            // leaves it that way.
-            setInternalState(VDA.VDSearchWorker_State.Working);
+            // leaves it that way. A cancel that came after the check above keeps its state, and
+            // no job is queued.
+            lock (m_lock)
+            {
+                if (m_state != VDA.VDSearchWorker_State.Initialized)
+                    return;
+                m_state = VDA.VDSearchWorker_State.Working;
+            }
+            signalStateChange(VDA.VDSearchWorker_State.Working, false);
             if (isDebug)
             {
                 debug = string.Format("Tid({0}) Req({1}) state set to working.",

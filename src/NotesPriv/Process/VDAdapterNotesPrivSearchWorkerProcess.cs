@@ -232,8 +232,15 @@ namespace CALBEREL.Atlas.VDir.NotesPriv.Process
                 Log.NotesPriv.LOG_DEBUGHIGH("VDAdapterNotesPrivSearchWorkerProcess.Execute()", VDFormatStringWithPrefix.GetStringWithPrefix(m_nameForLog, msg));
             }
             // Set before queueing, so CancelOperation from this point only flags m_cancelPending
-            // and the final state is decided by Search.
-            State = VDSearchWorker_State.Working;
+            // and the final state is decided by Search. A cancel that came after the check above
+            // keeps its state, and nothing is queued.
+            lock (m_sync)
+            {
+                if (m_state != VDSearchWorker_State.Initialized)
+                    return;
+                m_state = VDSearchWorker_State.Working;
+            }
+            RaiseOnStateChange(VDSearchWorker_State.Working);
             if (bDebug)
             {
                 msg = $"Tid({nCurrThreadId}) Req({debugToString(a_request, true)}) state set to working.";
@@ -267,9 +274,10 @@ namespace CALBEREL.Atlas.VDir.NotesPriv.Process
                     m_cancelPending = true;
                     return;
                 }
+                m_state = VDSearchWorker_State.Canceled;
             }
             // Raised outside the lock so that handlers never run while m_sync is held.
-            State = VDSearchWorker_State.Canceled;
+            RaiseOnStateChange(VDSearchWorker_State.Canceled);
         }
 
 
