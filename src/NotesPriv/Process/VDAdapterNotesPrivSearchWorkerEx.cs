@@ -256,7 +256,7 @@ namespace CALBEREL.Atlas.VDir.NotesPriv.Process
                 userID = m_indexUserInfo.UserId;
             // The index user info takes priority; the NotesPrivateIdentity on the principal is
             // used only when that gives no user id.
-            if (string.IsNullOrEmpty(userID) && principal.ContainsIdentity("NotesPrivateIdentity") != false)
+            if (string.IsNullOrEmpty(userID) && principal.ContainsIdentity("NotesPrivateIdentity"))
                 userID = principal.GetIdentity("NotesPrivateIdentity").Id;
             // Without a user id the user's database can't be found, so this throws an
             // authentication error. executeSearchRequest catches it and stores the message in
@@ -300,17 +300,16 @@ namespace CALBEREL.Atlas.VDir.NotesPriv.Process
 
             try
 			{
-                var request = a_request;
                 // A filter rejected for the adapter DN is not queued; the code falls through to
                 // completeSearch, so the core still gets a completion.
-                if (VDNotesFilterHelper.IsValid(request, m_adapter.DN))
+                if (VDNotesFilterHelper.IsValid(a_request, m_adapter.DN))
                 {
                     var job = new NotesSearchJob(jtype, this, ExecuteSearch, a_request);
                     if (isDebug)
                     {
-                        if (request.filter != null)
+                        if (a_request.filter != null)
                         {
-                            filter = request.filter.filterToString();
+                            filter = a_request.filter.filterToString();
                             if (filter == null)
                                 filter = "(null=filterToString)";
                         }
@@ -411,12 +410,10 @@ namespace CALBEREL.Atlas.VDir.NotesPriv.Process
                 // Create transferer
                 var adapterNotesTransferer = new VDA.Notes.Transfer.VDNotesSearchResultTransferer(
                     new VDA.Notes.Transfer.NotesTransferStrategyFactory(), m_adapter, m_nameForLog);
-                // AdapterType works out to "NOTESPRIVATE", because the underscore is removed from
-                // "NOTES_PRIVATE".
-                var tstrategyData = new VDA.Notes.Transfer.NotesTransferStrategyData
+                var transferStrategyData = new VDA.Notes.Transfer.NotesTransferStrategyData
                 {
                     NotesConfig = notesDbConfig,
-                    AdapterType = "NOTES_PRIVATE".Replace("_", ""),
+                    AdapterType = VDA.Notes.Transfer.NotesTransferStrategyFactory.NotesPrivate,
                     Mail = mail,
                     Logger = Logger
                 };
@@ -431,7 +428,7 @@ namespace CALBEREL.Atlas.VDir.NotesPriv.Process
                 {
                     var enumerator = VDNotesPrivEnumeratorFactory.CreateEnumerator(
                         m_adapter.GetActivatedMapping(), notesDocCollection, request, adapterNotesTransferer,
-                        tstrategyData, NotesAtlasConfig<NotesPrivAtlasConfig>.Instance, m_nameForLog).GetEnumerator();
+                        transferStrategyData, NotesAtlasConfig<NotesPrivAtlasConfig>.Instance, m_nameForLog).GetEnumerator();
                     try
                     {
                         Logger.TRACE(WithLogName("Enumerator: " + enumerator + " SearchDebugId: " + searchGuid));
@@ -501,9 +498,7 @@ namespace CALBEREL.Atlas.VDir.NotesPriv.Process
             {
                 lock (m_lock)
                 {
-                    // oldState is not read, and no transition is checked: any state, even a final
-                    // one, can be overwritten here.
-                    var oldState = m_state;
+                    // No transition is checked: any state, even a final one, can be overwritten here.
                     m_state = a_state;
                     state = m_state;
                 }

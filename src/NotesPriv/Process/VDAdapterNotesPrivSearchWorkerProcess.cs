@@ -13,7 +13,6 @@ using CALBEREL.Atlas.VDir.ExternalProcess.Process;
 using CALBEREL.Atlas.VDir.Extensions;
 using CALBEREL.Atlas.VDir.LDAP.Rfc2251;
 using CALBEREL.Atlas.VDir.Security;
-using Novell.Directory.Ldap.Asn1;
 
 namespace CALBEREL.Atlas.VDir.NotesPriv.Process
 {
@@ -148,7 +147,7 @@ namespace CALBEREL.Atlas.VDir.NotesPriv.Process
             string ssdn;
             try
             {
-                ssdn = ((Asn1OctetString)dn).stringValue();
+                ssdn = dn.stringValue();
             }
             catch
             {
@@ -201,7 +200,7 @@ namespace CALBEREL.Atlas.VDir.NotesPriv.Process
         {
             // Filled in only when debug logging is on, so rendering the request costs nothing
             // otherwise.
-            string searchdebugid = "";
+            string reqFilter = "";
             string msg = "";
             int nCurrThreadId = Thread.CurrentThread.ManagedThreadId;
             bool bDebug = Log.NotesPriv.IsDebugEnabled;
@@ -209,8 +208,8 @@ namespace CALBEREL.Atlas.VDir.NotesPriv.Process
             {
                 if (bDebug)
                 {
-                    searchdebugid = debugToString(a_request);
-                    msg = @"enqueueing request with filter(" + searchdebugid + @")";
+                    reqFilter = debugToString(a_request);
+                    msg = @"enqueueing request with filter(" + reqFilter + @")";
                     Log.NotesPriv.LOG_DEBUGHIGH("VDAdapterNotesPrivSearchWorkerProcess.Execute()", VDFormatStringWithPrefix.GetStringWithPrefix(m_nameForLog, "Request: " + msg));
                 }
             }
@@ -332,7 +331,7 @@ namespace CALBEREL.Atlas.VDir.NotesPriv.Process
             // before this search.
             AuthenticationCallContext.DeleteContext();
             string msg = "";
-            string searchdebugid = "";
+            string filter = "";
             bool bDebug = Log.NotesPriv.IsDebugEnabled;
             try
             {
@@ -348,13 +347,13 @@ namespace CALBEREL.Atlas.VDir.NotesPriv.Process
                     {
                         if (request.filter != null)
                         {
-                            searchdebugid = request.filter.filterToString() ?? "(null=filterToString)";
+                            filter = request.filter.filterToString() ?? "(null=filterToString)";
                         }
                         else
                         {
-                            searchdebugid = "(null)";
+                            filter = "(null)";
                         }
-                        msg = @"starting search with filter(" + searchdebugid + @"...";
+                        msg = @"starting search with filter(" + filter + @"...";
                         Log.NotesPriv.LOG_DEBUGHIGH("VDAdapterNotesPrivSearchWorkerProcess.Search", VDFormatStringWithPrefix.GetStringWithPrefix(m_nameForLog, msg));
                     }
                     m_adapter.ThreadPoolManager.AddTask(task);
@@ -363,7 +362,7 @@ namespace CALBEREL.Atlas.VDir.NotesPriv.Process
                     task.CompletedEvent.WaitOne(); // wait until the task has been completed
                     if (bDebug)
                     {
-                        msg = @"search with filter(" + searchdebugid + @" finished.";
+                        msg = @"search with filter(" + filter + @" finished.";
                         Log.NotesPriv.LOG_DEBUGHIGH("VDAdapterNotesPrivSearchWorkerProcess.Search", VDFormatStringWithPrefix.GetStringWithPrefix(m_nameForLog, msg));
                     }
                 }
@@ -421,17 +420,17 @@ namespace CALBEREL.Atlas.VDir.NotesPriv.Process
                 return "UserDBData null";
             }
 
-            string ss = dbData.Servername;
-            if (ss == null)
+            string servername = dbData.Servername;
+            if (servername == null)
             {
-                ss = @"null";
+                servername = @"null";
             }
-            string sf = dbData.DbFilename;
-            if (sf == null)
+            string dbFilename = dbData.DbFilename;
+            if (dbFilename == null)
             {
-                sf = @"null";
+                dbFilename = @"null";
             }
-            string result = $@"UserDBData Servername({ss}) DbFilename({sf})";
+            string result = $@"UserDBData Servername({servername}) DbFilename({dbFilename})";
             return result;
         }
 
@@ -482,7 +481,7 @@ namespace CALBEREL.Atlas.VDir.NotesPriv.Process
                 var transferStrategyData = new NotesTransferStrategyData
                 {
                     NotesConfig = dbConfig,
-                    AdapterType = "NOTES_PRIVATE".Replace("_", "")
+                    AdapterType = NotesTransferStrategyFactory.NotesPrivate
                 };
                 msg = $@"Tid({nCurrThreadId}) guid({searchdebugid}) User({debugToString(dbData)})";
                 Log.NotesPriv.LOG_DEBUGHIGH("VDAdapterNotesPrivSearchWorkerProcess.DoSearch()", VDFormatStringWithPrefix.GetStringWithPrefix(m_nameForLog, msg));
