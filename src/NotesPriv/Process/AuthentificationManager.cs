@@ -254,8 +254,8 @@ namespace CALBEREL.Atlas.VDir.NotesPriv.Process
 						if (NormalizeKey(record.GetFirstValueAsString(a_config.LookupColumnEmail)) == mail)
 						{
 							var servername = record.GetFirstValueAsString(a_config.LookupColumnServername);
-							var placement = record.GetFirstValueAsString(a_config.LookupColumnDBFile);
-							var userDbData = new UserDBData(servername, placement);
+							var dbFilePathname = record.GetFirstValueAsString(a_config.LookupColumnDBFile);
+							var userDbData = new UserDBData(servername, dbFilePathname);
 							Log.NotesPriv.LOG_DEBUGHIGH("AuthentificationManager.FindEmailInNotes", "Found for user: {0} UserDbData: {1}." , mail, userDbData);
 							return userDbData;
 						}		// if End

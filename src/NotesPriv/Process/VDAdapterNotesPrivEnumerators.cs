@@ -86,8 +86,7 @@ namespace CALBEREL.Atlas.VDir.NotesPriv.Process
                     }
                     return "error retrieving NotesID";
                 });
-                // MaxNotesURLLen and MaxNotesIDLen hold the same value, 449.
-                return s.Substring(0, MaxNotesURLLen); // skip because too long and notes will raise an exception
+                return s.Substring(0, MaxNotesIDLen); // skip because too long and notes will raise an exception
             }
             return s;
         }
